@@ -57,7 +57,7 @@ namespace selreZa.fiddler.SCORMTestSuite
 
         private void miConfig_Click(object sender, EventArgs e)
         {
-            new frm.frmConfig { cfg = global.settings }.ShowDialog();
+            new frmConfig { cfg = global.settings }.ShowDialog();
         }
 
         #region IHandleExecAction

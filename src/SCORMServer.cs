@@ -1,6 +1,8 @@
 using Fiddler;
 using Newtonsoft.Json;
 
+[assembly: Fiddler.RequiredVersion("2.3.0.0")]
+
 namespace selreZa.fiddler.SCORMTestSuite
 {
     public class SCORMServer : IAutoTamper, IFiddlerExtension

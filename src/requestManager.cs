@@ -96,7 +96,7 @@ namespace selreZa.fiddler.SCORMTestSuite
             string localfileName = localFolder + rgx.Replace(shortURL, "\\/", 1).Replace("/", "\\");
 
 
-            if (RespMap.method == ResponseContentType.text)
+            if (RespMap.method == ResponseContentType.UTF8)
             {
                 if (contentFoldersMarched)
                 {
