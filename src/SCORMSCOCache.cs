@@ -105,7 +105,7 @@ namespace selreZa.fiddler.SCORMTestSuite
                                     foreach (var item in scoPackageList)
                                     {
 
-                                        sco.folder = folder.Replace(root.LocalFolder + @"\", root.URIFolder + "/");
+                                        sco.folder = folder.Replace(root.LocalFolder + Path.DirectorySeparatorChar, root.URIFolder + "/");
                                         sco.schema = schemaVersion;
                                         sco.title = item.Title;
                                         sco.source = root;
@@ -126,7 +126,7 @@ namespace selreZa.fiddler.SCORMTestSuite
                                 }
                                 catch (Exception ex)
                                 {
-                                    sco.folder = folder.Replace(root.LocalFolder + @"\", root.URIFolder + "/");
+                                    sco.folder = folder.Replace(root.LocalFolder + Path.DirectorySeparatorChar, root.URIFolder + "/");
                                     sco.schema = "??";
                                     sco.title = "Error Reading Manifest";
                                     sco.failed = true;

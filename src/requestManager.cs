@@ -42,9 +42,9 @@ namespace selreZa.fiddler.SCORMTestSuite
             bool contentFoldersMarched = false;
             foreach (contentMapItem cnt in cfg.contentMap)
             {
-                // Only the URL is lower-cased, so baseDomain and URIFolder match only when stored
-                // in lower case. The first matching entry wins.
-                if (oSession.url.ToLower().StartsWith(cfg.baseDomain + "/scos/" + cnt.URIFolder + "/"))
+                // Both sides are lower-cased, so baseDomain and URIFolder match whatever their
+                // case. The first matching entry wins.
+                if (oSession.url.ToLower().StartsWith((cfg.baseDomain + "/scos/" + cnt.URIFolder + "/").ToLower()))
                 {
                     localFolder = cnt.LocalFolder;
                     URIFolder = cnt.URIFolder;
@@ -233,7 +233,7 @@ namespace selreZa.fiddler.SCORMTestSuite
         }
 
         /// <summary>
-        /// Trailing backslash is added, so "C:\Content" does not admit "C:\Content2\x". Comparison
+        /// Trailing separator is added, so "C:\Content" does not admit "C:\Content2\x". Comparison
         /// ignores case. An empty folder resolves to the root of the current drive, and any path
         /// error returns false.
         /// </summary>
@@ -241,7 +241,7 @@ namespace selreZa.fiddler.SCORMTestSuite
         {
             try
             {
-                string basePath = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "\\" : folder).TrimEnd('\\') + "\\";
+                string basePath = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "\\" : folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 return Path.GetFullPath(file).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
             }
             catch

@@ -93,7 +93,10 @@ namespace Fiddler
         {
             MemoryStream body = new MemoryStream();
             ctx.Request.InputStream.CopyTo(body);
-            Session oSession = new Session(ctx.Request.UserHostName + ctx.Request.Url.PathAndQuery, body.ToArray());
+            // The URL as the client sent it, without its scheme: a proxy request names the host.
+            string raw = ctx.Request.RawUrl;
+            int scheme = raw.IndexOf("://");
+            Session oSession = new Session(scheme > -1 ? raw.Substring(scheme + 3) : ctx.Request.UserHostName + raw, body.ToArray());
             try
             {
                 foreach (IFiddlerExtension ext in extensions)
