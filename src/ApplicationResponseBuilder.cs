@@ -151,12 +151,12 @@ namespace selreZa.fiddler.SCORMTestSuite
         }
 
         /// <summary>
-        /// Builds a JavaScript "new Date(...)" expression from the local fields of when, passing
-        /// each field value as it stands.
+        /// Builds a JavaScript "new Date(...)" expression from the local fields of when. The month
+        /// is passed counted from 0, as JavaScript's Date counts it.
         /// </summary>
         private string jsDataFuncFromDateTime(DateTime when)
         {
-            return "new Date(" + when.Year + "," + when.Month + "," + when.Day + "," + when.Hour + "," + when.Minute + "," + when.Second + "," + when.Millisecond + ")";            
+            return "new Date(" + when.Year + "," + (when.Month - 1) + "," + when.Day + "," + when.Hour + "," + when.Minute + "," + when.Second + "," + when.Millisecond + ")";            
         }
 
 

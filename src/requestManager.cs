@@ -61,13 +61,6 @@ namespace selreZa.fiddler.SCORMTestSuite
             // "/scos/f/a.html".
             shortURL = shortURL.Replace(cfg.baseDomain, "");
 
-            //Check if Defuault Document
-            if (shortURL.Substring(shortURL.Length - 1, 1) == "/")
-            {
-                // Runs before the query is cut, so "/" becomes "/index.html" but "/?x=1" does not.
-                shortURL = shortURL + "index.html";
-            }
-
             //remove query strings if required
             if (shortURL.IndexOf("?") > 0)
             {
@@ -78,6 +71,13 @@ namespace selreZa.fiddler.SCORMTestSuite
             if (shortURL.IndexOf("#") > 0)
             {
                 shortURL = shortURL.Substring(0, shortURL.IndexOf("#"));
+            }
+
+            //Check if Defuault Document
+            if (shortURL.Substring(shortURL.Length - 1, 1) == "/")
+            {
+                // Runs after the query is cut, so "/" and "/?x=1" both become "/index.html".
+                shortURL = shortURL + "index.html";
             }
 
             //Generate local and remote path information 
