@@ -296,8 +296,8 @@ namespace selreZa.fiddler.SCORMTestSuite
                 }
                 content += " </div></div>";
             }
-            // Closes the last folder panel.
-            content += " </div></div>";
+            // Closes the last folder panel, if one was opened.
+            if (currentFolder != "") content += " </div></div>";
             content = content ?? "";
 
             TOC += "</div>";
@@ -357,7 +357,7 @@ namespace selreZa.fiddler.SCORMTestSuite
             Stream stream = assembly.GetManifestResourceStream(embeddedlocation);
             try
             {
-                output = (new StreamReader(stream)).ReadToEnd();
+                using (StreamReader reader = new StreamReader(stream)) output = reader.ReadToEnd();
             }
             catch
             {

@@ -70,10 +70,12 @@ namespace selreZa.fiddler.SCORMTestSuite
             try
             {
                 Stream myresourcefile = myassembly.GetManifestResourceStream(location);
+                // A missing resource gives a null stream, and the reader throws into the 404 below.
+                StreamReader mystreamreader = new StreamReader(myresourcefile);
                 try
                 {
-                    StreamReader mystreamreader = new StreamReader(myresourcefile);
                     myresource = mystreamreader.ReadToEnd();
+                    mystreamreader.Close();
 
                     if (ContentType == "text/html" || ContentType == "application/javascript")
                         myresource = new ApplicationResponseBuilder().ProcessPage(

@@ -35,17 +35,16 @@ namespace selreZa.fiddler.SCORMTestSuite
 
         public SCORMDataCacheItem(string responsData)
         {
-            string urlDecoded = WebUtility.UrlDecode(responsData);
-
-
             this.when = DateTime.Now;
 
-            string[] parts = urlDecoded.Split(('&'));
+            // Split before decoding, so an encoded & or = inside a value stays part of it.
+            string[] parts = responsData.Split(('&'));
             foreach (string part in parts)
             {
                 string[] elements = part.Split('=');
                 if (elements.Count() != 2)
                     return;
+                elements[1] = WebUtility.UrlDecode(elements[1]);
                 switch (elements[0].ToLower())
                 {
                     case "session":

@@ -61,7 +61,7 @@ namespace selreZa.fiddler.SCORMTestSuite
                             XmlReader reader = XmlReader.Create(SCORMmanifest);
                             DataSet imsmanifest = new DataSet();
 
-                            imsmanifest.ReadXml(reader);
+                            using (reader) imsmanifest.ReadXml(reader);
 
                             int schemaIndex = imsmanifest.Tables.IndexOf("metadata");
                             string schemaVersion = "";

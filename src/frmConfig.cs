@@ -75,10 +75,11 @@ namespace selreZa.fiddler.SCORMTestSuite
         private void dgFolders_CellClick(object sender, DataGridViewCellEventArgs e)
         {          
 
-            // Column 3 is the "..." button; cell 2 holds LocalFolder.
-            if (e.ColumnIndex == 3)
+            // Column 3 is the "..." button; cell 2 holds LocalFolder. The header row (-1) is
+            // skipped, and an empty cell, as on the new row, reads as "".
+            if (e.ColumnIndex == 3 && e.RowIndex >= 0)
             {
-                string curFolder = dgFolders.Rows[e.RowIndex].Cells[2].Value.ToString();
+                string curFolder = Convert.ToString(dgFolders.Rows[e.RowIndex].Cells[2].Value);
                 // Opens the picker in Documents when the stored path does not exist.
                 if (!System.IO.Directory.Exists(curFolder)) curFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 fldr.SelectedPath = curFolder;

@@ -89,7 +89,9 @@ namespace selreZa.fiddler.SCORMTestSuite
 
             //we convert / into \ globally.  If we don't re-convert this could create a problem when using the special requests (default aspx file..) 
            
-            Regex rgx = new Regex("\\/scos\\/" + URIFolder + "\\/");
+            // URIFolder is escaped, so signs such as "(" or "+" in a folder name match as written,
+            // and case is ignored as in the folder match above.
+            Regex rgx = new Regex("\\/scos\\/" + Regex.Escape(URIFolder) + "\\/", RegexOptions.IgnoreCase);
             // With URIFolder "f" and LocalFolder "C:\Content", "/scos/f/a/b.html" becomes
             // "C:\Content\\a\b.html". GetFullPath in IsInsideFolder collapses the doubled
             // separator.

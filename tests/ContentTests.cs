@@ -40,13 +40,17 @@ namespace SCORMTestSuite.Tests
         }
 
         [Fact]
-        public void UrlFolderWithACapitalServesItsFile()
+        public void UrlFolderWithACapitalOrSignsServesItsFile()
         {
             string local;
             SCORMServer server = ServeContent("Courses", out local);
             Session oSession = Request(server, "scorm.local/scos/Courses/pkg1/one.html");
             Assert.Equal(200, oSession.responseCode);
             Assert.Equal("<p>one</p>", Text(oSession));
+            Assert.Equal("<p>one</p>", Text(Request(server, "scorm.local/scos/courses/pkg1/one.html")));
+
+            global.settings.contentMap[0].URIFolder = "c(1)+";
+            Assert.Equal("<p>one</p>", Text(Request(server, "scorm.local/scos/c(1)+/pkg1/one.html")));
         }
 
         [Fact]

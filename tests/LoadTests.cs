@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Fiddler;
 using selreZa.fiddler.SCORMTestSuite;
@@ -17,6 +18,9 @@ namespace SCORMTestSuite.Tests
             Assert.Equal(200, ok.responseCode);
             Assert.Contains("Session Data Received.", Text(ok));
             Assert.Contains(SCORMDataCache.Items, i => i.sessionId == "load1" && i.command == "LMSInitialize()" && i.response == "true" && i.sequence == 1);
+
+            Request(server, "scorm.local/scos/samplescorm/sco.dat", "session=load1&action=LMSSetValue(%22cmi.suspend_data%22%2C%22a%3D1%26b%3D2%22)%3A%3A%3Atrue&sequence=2");
+            Assert.Contains(SCORMDataCache.Items, i => i.command == "LMSSetValue(\"cmi.suspend_data\",\"a=1&b=2\")" && i.sequence == 2);
 
             Session bad = Request(server, "scorm.local/scos/samplescorm/sco.dat", "action=LMSInitialize():::true&sequence=1");
             Assert.Equal(500, bad.responseCode);
@@ -55,6 +59,8 @@ namespace SCORMTestSuite.Tests
                 form.Show();
                 TextBox domain = (TextBox)form.Controls.Find("txtDomain", true)[0];
                 Assert.Equal("scorm.local", domain.Text);
+                // A click on the "..." column's header, as the grid reports it on Windows.
+                typeof(frmConfig).GetMethod("dgFolders_CellClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, new DataGridViewCellEventArgs(3, -1) });
                 domain.Text = "applied.local";
                 ((Button)form.Controls.Find("cmdApply", true)[0]).PerformClick();
                 Assert.Contains("\"applied.local\"", File.ReadAllText(ConfigFile));
