@@ -107,42 +107,42 @@ namespace selreZa.fiddler.SCORMTestSuite
             string output = "";
             foreach (var row in sessionData)
             {
-                string rowstylr = "";
+                string rowstyle = "";
                 string icon = "minus";
                 // The checks compare lower-cased text and run in order. When a command contains
                 // several call names, the last matching check sets the style and icon.
                 if (row.command.ToLower().Contains("lmscommit()"))
                 {
-                    rowstylr = "color:firebrick;";
+                    rowstyle = "color:firebrick;";
                     icon = "floppy-disk";
                 }
                 if (row.command.ToLower().Contains("lmsinitialize()"))
                 {
-                    rowstylr = "color:dodgerblue;";
+                    rowstyle = "color:dodgerblue;";
                     icon = "log-in";
                 }
                 if (row.command.ToLower().Contains("lmsfinish()"))
                 {
-                    rowstylr = "color:dodgerblue;";
+                    rowstyle = "color:dodgerblue;";
                     icon = "log-out";
                 }
                 if (row.command.ToLower().Contains("lmsgetvalue("))
                 {
-                    rowstylr = "color:forestgreen;";
+                    rowstyle = "color:forestgreen;";
                     icon = "sunglasses";
                 }
                 if (row.command.ToLower().Contains("lmssetvalue("))
                 {
-                    rowstylr = "color:orange;";
+                    rowstyle = "color:orange;";
                     icon = "map-marker";
                 }
 
-                output = output + "<tr" + " style=\"" + rowstylr + "\"" + ">";
-                output = output + "<td style=\"" + rowstylr + "\"" + ">" + row.sequence.ToString() + "</td>";
+                output = output + "<tr" + " style=\"" + rowstyle + "\"" + ">";
+                output = output + "<td style=\"" + rowstyle + "\"" + ">" + row.sequence.ToString() + "</td>";
                 // Command and response come from the posted package data, so they are escaped
                 // before being placed in HTML.
-                output = output + "<td style=\"" + rowstylr + "\"" + "><span class=\"glyphicon glyphicon-" + icon + "\" aria-hidden=\"true\"></span>&nbsp;&nbsp;" + System.Security.SecurityElement.Escape(row.command) + "</td>";
-                output = output + "<td style=\"" + rowstylr + "\"" + ">" + System.Security.SecurityElement.Escape(row.response ) + "</td>";
+                output = output + "<td style=\"" + rowstyle + "\"" + "><span class=\"glyphicon glyphicon-" + icon + "\" aria-hidden=\"true\"></span>&nbsp;&nbsp;" + System.Security.SecurityElement.Escape(row.command) + "</td>";
+                output = output + "<td style=\"" + rowstyle + "\"" + ">" + System.Security.SecurityElement.Escape(row.response ) + "</td>";
                 output = output + "</tr>";
 
             }
@@ -154,7 +154,7 @@ namespace selreZa.fiddler.SCORMTestSuite
         /// Builds a JavaScript "new Date(...)" expression from the local fields of when. The month
         /// is passed counted from 0, as JavaScript's Date counts it.
         /// </summary>
-        private string jsDataFuncFromDateTime(DateTime when)
+        private string jsDateFuncFromDateTime(DateTime when)
         {
             return "new Date(" + when.Year + "," + (when.Month - 1) + "," + when.Day + "," + when.Hour + "," + when.Minute + "," + when.Second + "," + when.Millisecond + ")";            
         }
@@ -205,8 +205,8 @@ namespace selreZa.fiddler.SCORMTestSuite
                     if (output != "") output += ",";
 
                     output = output + "\r\n[" + "'" + SCORMCall + "'" + ",";                    
-                    output = output + jsDataFuncFromDateTime(row.when) + ",";
-                    output = output + jsDataFuncFromDateTime(row.when.AddMilliseconds(500));
+                    output = output + jsDateFuncFromDateTime(row.when) + ",";
+                    output = output + jsDateFuncFromDateTime(row.when.AddMilliseconds(500));
                     output = output + "]";
                 }
             }

@@ -33,12 +33,12 @@ namespace selreZa.fiddler.SCORMTestSuite
 
         public SCORMDataCacheItem() { }
 
-        public SCORMDataCacheItem(string responsData)
+        public SCORMDataCacheItem(string responseData)
         {
             this.when = DateTime.Now;
 
             // Split before decoding, so an encoded & or = inside a value stays part of it.
-            string[] parts = responsData.Split(('&'));
+            string[] parts = responseData.Split(('&'));
             foreach (string part in parts)
             {
                 string[] elements = part.Split('=');

@@ -39,7 +39,7 @@ namespace selreZa.fiddler.SCORMTestSuite
 
             string localFolder = "";
             string URIFolder = "";
-            bool contentFoldersMarched = false;
+            bool contentFoldersMatched = false;
             foreach (contentMapItem cnt in cfg.contentMap)
             {
                 // Both sides are lower-cased, so baseDomain and URIFolder match whatever their
@@ -48,7 +48,7 @@ namespace selreZa.fiddler.SCORMTestSuite
                 {
                     localFolder = cnt.LocalFolder;
                     URIFolder = cnt.URIFolder;
-                    contentFoldersMarched = true;
+                    contentFoldersMatched = true;
                     break;
                 }
             }
@@ -100,7 +100,7 @@ namespace selreZa.fiddler.SCORMTestSuite
 
             if (RespMap.method == ResponseContentType.UTF8)
             {
-                if (contentFoldersMarched)
+                if (contentFoldersMatched)
                 {
                     // Paths that resolve outside the mapped folder, for instance through "..", get
                     // a 500 instead of the file.
@@ -213,7 +213,7 @@ namespace selreZa.fiddler.SCORMTestSuite
             else if (RespMap.method == ResponseContentType.Binary)
             {
 
-                if (contentFoldersMarched)
+                if (contentFoldersMatched)
                 {
                     if (!IsInsideFolder(localFolder, localfileName))
                     {
