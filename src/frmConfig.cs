@@ -60,13 +60,13 @@ namespace selreZa.fiddler.SCORMTestSuite
 
                 // Added after binding, so it follows the three bound property columns at index 3,
                 // the index CellClick checks.
-                DataGridViewButtonColumn btnAdd = new DataGridViewButtonColumn();
-                dgFolders.Columns.Add(btnAdd);
-                btnAdd.HeaderText = "";
-                btnAdd.Text = "...";
-                btnAdd.Name = "btnSelFlder";
-                btnAdd.UseColumnTextForButtonValue = true;
-                btnAdd.Width = 50;
+                DataGridViewButtonColumn btnSelFolder = new DataGridViewButtonColumn();
+                dgFolders.Columns.Add(btnSelFolder);
+                btnSelFolder.HeaderText = "";
+                btnSelFolder.Text = "...";
+                btnSelFolder.Name = "btnSelFlder";
+                btnSelFolder.UseColumnTextForButtonValue = true;
+                btnSelFolder.Width = 50;
                 
                 txtDomain.Text = cfg.baseDomain;
             }
