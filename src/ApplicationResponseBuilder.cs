@@ -254,7 +254,6 @@ namespace selreZa.fiddler.SCORMTestSuite
             // "refresh=true" forces a rebuild, but only when it is not at position 0 of the URL.
             if (data.session.url.ToLower().IndexOf("refresh=true") > 0) SCOCache.BuildCache(true);
             else SCOCache.BuildCache();
-            content = "";
             
             string currentFolder = "";
             for (int i = 0; i < SCOCache.SCOS.Count(); i++)
@@ -298,7 +297,6 @@ namespace selreZa.fiddler.SCORMTestSuite
             }
             // Closes the last folder panel, if one was opened.
             if (currentFolder != "") content += " </div></div>";
-            content = content ?? "";
 
             TOC += "</div>";
 

@@ -142,10 +142,9 @@ namespace selreZa.fiddler.SCORMTestSuite
 
                 try
                 {
-                    byte[] mybinaryresource = new byte[myresourcefile.Length];
-                    myresourcefile.Read(mybinaryresource, 0, mybinaryresource.Length);
+                    byte[] buffer = new byte[myresourcefile.Length];
+                    myresourcefile.Read(buffer, 0, buffer.Length);
 
-                    byte[] buffer = mybinaryresource;
                     myresourcefile.Close();
                     oSession.utilCreateResponseAndBypassServer();
                     oSession.responseCode = 200;

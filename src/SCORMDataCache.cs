@@ -38,7 +38,7 @@ namespace selreZa.fiddler.SCORMTestSuite
             this.when = DateTime.Now;
 
             // Split before decoding, so an encoded & or = inside a value stays part of it.
-            string[] parts = responseData.Split(('&'));
+            string[] parts = responseData.Split('&');
             foreach (string part in parts)
             {
                 string[] elements = part.Split('=');

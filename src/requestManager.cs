@@ -55,8 +55,7 @@ namespace selreZa.fiddler.SCORMTestSuite
            
 
             //Normalize URL for use locally
-            string shortURL;
-            shortURL = oSession.url;
+            string shortURL = oSession.url;
             // Removes every occurrence of the domain, e.g. "scorm.local/scos/f/a.html" becomes
             // "/scos/f/a.html".
             shortURL = shortURL.Replace(cfg.baseDomain, "");
@@ -119,10 +118,9 @@ namespace selreZa.fiddler.SCORMTestSuite
             else if (RespMap.method == ResponseContentType.Application)
             {
                 //where Applciation-only files are to be provided - this is a switch based on the file name
-                string output = "";
                 // Stays as the answer, with code 500, when no branch below sets output, e.g. a
                 // .crs name without three parts.
-                output = "<HTML><BODY> Error: Could not process '" + shortURL + "'!</BODY></HTML>";
+                string output = "<HTML><BODY> Error: Could not process '" + shortURL + "'!</BODY></HTML>";
                 oSession.responseCode = 500;
 
 
